@@ -142,5 +142,13 @@ namespace TIGERLib
         int SetSpecialProject([In] int nSpecPrj);
         [DispId(0x39), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         int XGetTemplate(out int lpnLeft, out int lpnTop, out int lpnRight, out int lpnBottom);
+        /// <summary>
+        /// Appended after XGetTemplate so that no earlier vtable slot moves: the language code to
+        /// recognize in, and the character written where a character cannot be read.
+        /// </summary>
+        [DispId(0x3a)]
+        short Language { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x3a)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x3a)] set; }
+        [DispId(0x3b)]
+        short UnrecogChar { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x3b)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x3b)] set; }
     }
 }

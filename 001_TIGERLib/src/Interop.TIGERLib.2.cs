@@ -153,6 +153,72 @@ namespace TIGERLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(0x39)]
         public virtual extern int XGetTemplate(out int lpnLeft, out int lpnTop, out int lpnRight, out int lpnBottom);
+
+        [DispId(0x3a)]
+        public virtual extern short Language
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        [DispId(0x3b)]
+        public virtual extern short UnrecogChar
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void add_ProgressStart(_IRecognitionEvents_ProgressStartEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void remove_ProgressStart(_IRecognitionEvents_ProgressStartEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void add_ProgressFinish(_IRecognitionEvents_ProgressFinishEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void remove_ProgressFinish(_IRecognitionEvents_ProgressFinishEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void add_ProgressStep(_IRecognitionEvents_ProgressStepEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void remove_ProgressStep(_IRecognitionEvents_ProgressStepEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void add_EndThread(_IRecognitionEvents_EndThreadEventHandler value);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern void remove_EndThread(_IRecognitionEvents_EndThreadEventHandler value);
+    }
+
+    [ComImport]
+    [Guid("229C106F-829F-11D2-BA6E-0000E8D9FDF6")]
+    [CoClass(typeof(RecognitionClass))]
+    public interface Recognition : IRecognition, _IRecognitionEvents_Event
+    {
+    }
+
+    [ComImport]
+    [Guid("229C1070-829F-11D2-BA6E-0000E8D9FDF6")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComEventInterface(typeof(_IRecognitionEvents), typeof(_IRecognitionEvents_EventProvider))]
+    public interface _IRecognitionEvents_Event
+    {
+        void add_ProgressStart(_IRecognitionEvents_ProgressStartEventHandler value);
+        void remove_ProgressStart(_IRecognitionEvents_ProgressStartEventHandler value);
+        void add_ProgressFinish(_IRecognitionEvents_ProgressFinishEventHandler value);
+        void remove_ProgressFinish(_IRecognitionEvents_ProgressFinishEventHandler value);
+        void add_ProgressStep(_IRecognitionEvents_ProgressStepEventHandler value);
+        void remove_ProgressStep(_IRecognitionEvents_ProgressStepEventHandler value);
+        void add_EndThread(_IRecognitionEvents_EndThreadEventHandler value);
+        void remove_EndThread(_IRecognitionEvents_EndThreadEventHandler value);
     }
 
     [ComImport]

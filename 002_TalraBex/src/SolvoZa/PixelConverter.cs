@@ -7,19 +7,6 @@ using System;
 
 namespace SolvoZa
 {
-    /// <summary>
-    /// The member order is the index into ToUnitConversion and ToPixelConversion, so both arrays
-    /// must list their factors in this same order.
-    /// </summary>
-    enum PixelConverterUnit
-    {
-        Point,
-        Millimeter,
-        Centimeter,
-        Inch,
-        Twips
-    }
-
     class PixelConverter
     {
 

@@ -55,6 +55,30 @@ namespace TalraBex
             }
         }
 
+        /// <summary>create and load the engine, register the progress step and list the languages</summary>
+        public bool Init(ProgressStepPtr pStep)
+        {
+            ProgressStepSub = pStep;
+
+            OCREngine = new RecognitionClass();
+            if (OCREngine.Load() == 0)
+            {
+                return false;
+            }
+
+            OCREngine.add_ProgressStep(ProgressStep);
+
+            for (short code = OCREngine.EnumLanguage(-1); code != -1; code = OCREngine.EnumLanguage(code))
+            {
+                ocrLanguage ocrlang;
+                ocrlang.index = code;
+                ocrlang.language = OCREngine.GetLanguageString(code);
+                Languages.Add(ocrlang);
+            }
+
+            return true;
+        }
+
         /// <summary>Close()</summary>
         public void Close()
         {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace TalraBex
 {
-    partial class frmGraphics
+    partial class frmGraphics : Form
     {
         /// <summary>
         /// Required designer variable.
