@@ -50,6 +50,8 @@ namespace Tests
         public static Bitmap Page(params string[] lines)
         {
             Bitmap bmp = new Bitmap(1000, 120 + 100 * lines.Length);
+            // Windows gives a new bitmap the screen's 96 DPI, Mono gives it none
+            bmp.SetResolution(96, 96);
             using (Graphics g = Graphics.FromImage(bmp))
             using (Font font = new Font("Liberation Sans", 28))
             {

@@ -91,9 +91,8 @@ namespace TalraBex
                 LinesGetAvgHeight();
 
                 LinesGet_TOCRRESULTS();
-                clsTextFormatPlain clsPlainFormatText = new clsTextFormatPlain();
 
-                gTextOut = clsPlainFormatText.FormatTextRTF(frm, gTextOut, Bmp, AvgLineHeightNoPadding, collapseMargins);
+                gTextOut = new clsTextFormatRtf().FormatText(frm, gTextOut, Bmp, AvgLineHeightNoPadding, collapseMargins);
             }
             return gTextOut;
         }
@@ -798,8 +797,9 @@ namespace TalraBex
 
                             CN_CurNode = CN_CurNode.Next;
                         }
-                        CharCount += 1; // adds 1 for TOK_CHARLINE
-                        TextOut.AppendFormat("" + TOK_CHARLINE + CHAR_CR);
+                        CharCount += 1; // adds 1 for the space that ends the word, with the word's box
+                        TextOut.AppendFormat("{0}" + TOK_CHARPARAM + "{1}" + TOK_CHARPARAM + "{2}" + TOK_CHARPARAM + "{3}" + TOK_CHARPARAM + "{4}" + TOK_CHARPARAM + "0" + TOK_CHARPARAM + "0" + TOK_CHARPARAM + "0" + CHAR_CR,
+                            CHAR_SPACE, wordObjX.Rect.nLeft, wordObjX.Rect.nTop, wordObjX.Rect.nRight, wordObjX.Rect.nBottom);
 
                         WN_CurNode = WN_CurNode.Next;
                     } //while
@@ -807,8 +807,9 @@ namespace TalraBex
                     LFN_CurNode = LFN_CurNode.Next;
                 } //while
 
-                CharCount += 1; // adds 1 for TOK_CHARLINE
-                TextOut.AppendFormat("" + TOK_CHARLINE + CHAR_CR);
+                CharCount += 1; // adds 1 for TOK_CHARLINE, with the line's box
+                TextOut.AppendFormat("{0}" + TOK_CHARPARAM + "{1}" + TOK_CHARPARAM + "{2}" + TOK_CHARPARAM + "{3}" + TOK_CHARPARAM + "{4}" + TOK_CHARPARAM + "0" + TOK_CHARPARAM + "0" + TOK_CHARPARAM + "0" + CHAR_CR,
+                    TOK_CHARLINE, lineObj.Rect.nLeft, lineObj.Rect.nTop, lineObj.Rect.nRight, lineObj.Rect.nBottom);
 
 
                 lineObjs[LL] = lineObj;
