@@ -90,7 +90,8 @@ int32_t GetCharABCWidthsFloatA(void *hdc, uint32_t iFirst, uint32_t iLast, ABCFL
 {
     for (uint32_t ch = iFirst; ch <= iLast; ch++, lpABC++)
     {
-        char text[2] = { (char)ch, 0 };
+        /* the ANSI code point, as UTF-8 for measure() */
+        char text[3] = { (char)(ch < 0x80 ? ch : 0xC0 | ch >> 6), (char)(ch < 0x80 ? 0 : 0x80 | (ch & 0x3F)), 0 };
         SIZE size;
         if (!measure(hdc, text, 1, &size))
             return 0;
