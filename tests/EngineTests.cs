@@ -110,6 +110,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ABlankPageGivesNothingAndOneMessageInTheFormattedFormats()
+        {
+            Puma puma = Behind.Start();
+            foreach (short format in new short[] { 2, 3 })
+            {
+                puma.OutputFormat = format;
+                string text = null;
+                Assert.Single(Behind.ClosingMessageBoxes(() => text = Behind.Recognize(puma, Behind.Page())));
+                Assert.Equal("", text);
+            }
+            puma.Close();
+        }
+
+        [Fact]
         public void OutsideADebuggerTheEvaluationCheckRefuses()
         {
             Puma puma = new Puma();

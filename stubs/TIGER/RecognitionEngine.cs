@@ -171,6 +171,12 @@ namespace TIGER
                 File.Delete(baseName + ".png");
                 File.Delete(baseName + ".hocr");
             }
+            if (lines.Count == 0)
+            {
+                // no character on the page: the engine fails the call with this message
+                lines = null;
+                throw new COMException("Empty page");
+            }
             return 1;
         }
 
