@@ -1,8 +1,9 @@
 /*
  * Stand-in for the five gdi32.dll calls that clsTextFormatPlain and clsTextFormatRtf make to
- * measure text (Windows). Under Mono an HDC from Graphics.GetHdc() is libgdiplus's graphics and an
- * HFONT from Font.ToHfont() is the Font's own libgdiplus font, so the measuring is done with
- * libgdiplus's GdipMeasureString, trailing spaces counted. Strings arrive as UTF-8.
+ * measure text, DeleteObject also freeing the bitmap handle of clsOcrPuma (Windows). Under Mono an
+ * HDC from Graphics.GetHdc() is libgdiplus's graphics and an HFONT from Font.ToHfont() is the
+ * Font's own libgdiplus font, so the measuring is done with libgdiplus's GdipMeasureString,
+ * trailing spaces counted. Strings arrive as UTF-8.
  */
 #include <math.h>
 #include <stdint.h>
@@ -12,6 +13,7 @@ typedef struct { float X, Y, Width, Height; } RectF;
 typedef struct { int32_t cx, cy; } SIZE;
 typedef struct { float abcfA, abcfB, abcfC; } ABCFLOAT;
 
+int GdipDisposeImage(void *image);
 int GdipCreateStringFormat(int32_t flags, int32_t language, void **format);
 int GdipMeasureString(void *graphics, const uint16_t *string, int32_t length, void *font, const RectF *layoutRect,
                       void *format, RectF *boundingBox, int32_t *codepointsFitted, int32_t *linesFilled);
@@ -20,8 +22,9 @@ int GdipMeasureString(void *graphics, const uint16_t *string, int32_t length, vo
 #define StringFormatFlagsNoWrap 0x1000
 #define MAX_DCS 64
 
-/* the font selected into each device context */
+/* the font selected into each device context, and the font that SelectObject handed back last */
 static struct { void *hdc; void *font; } selected[MAX_DCS];
+static void *deselected;
 
 static int slotOf(void *hdc)
 {
@@ -44,13 +47,20 @@ void *SelectObject(void *hdc, void *hObject)
     selected[slot].font = hObject;
     if (hObject == NULL)
         selected[slot].hdc = NULL;
+    deselected = previous;
     return previous;
 }
 
-/* the font belongs to its managed Font, which frees it */
+/* a font, handed back by SelectObject, belongs to its managed Font, which frees it; any other
+   object is a bitmap from Bitmap.GetHbitmap(), libgdiplus's own copy of the bitmap, freed here */
 int32_t DeleteObject(void *hObject)
 {
-    return hObject != NULL;
+    if (hObject != NULL && hObject == deselected)
+    {
+        deselected = NULL;
+        return 1;
+    }
+    return hObject != NULL && GdipDisposeImage(hObject) == 0;
 }
 
 /* measures the first count characters of a UTF-8 string in the font selected into hdc */

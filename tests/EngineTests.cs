@@ -49,6 +49,31 @@ namespace Tests
         }
 
         [Fact]
+        public void RecognizeFreesTheBitmapHandleThatItTakesOfThePage()
+        {
+            Puma puma = Behind.Start();
+            puma.OutputFormat = 1;
+            Bitmap page = new Bitmap(3000, 3000);
+            using (Graphics g = Graphics.FromImage(page))
+            {
+                g.DrawImage(Behind.Page("Hello world"), 0, 0);
+            }
+            System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess();
+            long first = 0;
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.Equal("Hello world\r\n", Behind.Recognize(puma, page, new Rectangle(0, 0, 600, 120)));
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+                process.Refresh();
+                first = i == 0 ? process.WorkingSet64 : first;
+            }
+            puma.Close();
+            // a handle left behind holds a copy of the page, 36 MB
+            Assert.True(process.WorkingSet64 - first < 3000 * 3000 * 4, (process.WorkingSet64 - first) / 1048576 + " MB more");
+        }
+
+        [Fact]
         public void TheChosenLanguageIsRecognized()
         {
             Puma puma = Behind.Start();

@@ -66,13 +66,9 @@ namespace Tests
             return string.Concat(items.Cast<object>().Select(item => (char)(short)item.GetType().GetField("OCRCha").GetValue(item)));
         }
 
-        [Fact]
-        public void WhatLinesGetTocrResultsWritesBothFormattersReadWhole()
+        /// <summary>The steps that FormatTextPlain and FormatTextRtf take before they hand gTextOut on.</summary>
+        static clsTextFormat Lines(string engine)
         {
-            // two lines as the engine gives them: "ab cd" and "ef", 20 pixels high
-            string engine = Stream(Record('a', 11, 1, 20, 20), Record('b', 21, 1, 30, 20), Record(' ', 11, 1, 30, 20),
-                                   Record('c', 41, 1, 50, 20), Record('d', 51, 1, 60, 20), Record(' ', 41, 1, 60, 20), Record('\u0002', 11, 1, 60, 20),
-                                   Record('e', 11, 41, 20, 60), Record('f', 21, 41, 30, 60), Record(' ', 11, 41, 30, 60), Record('\u0002', 11, 41, 30, 60));
             clsTextFormat format = new clsTextFormat();
             Assert.True((bool)typeof(clsTextFormat).GetMethod("CharsWordsAndLineFragsLoad", Private).Invoke(format, new object[] { engine }));
             foreach (string step in new[] { "LineFragsSortTopToBottom", "LineFragsToParagraphs", "LineFragsMergeIntoLines", "LineFragsSortInLinesLeftToRight" })
@@ -81,7 +77,17 @@ namespace Tests
             }
             format.LinesGetAvgHeight();
             format.LinesGet_TOCRRESULTS();
-            string tocr = Field<string>(format, "gTextOut");
+            return format;
+        }
+
+        [Fact]
+        public void WhatLinesGetTocrResultsWritesBothFormattersReadWhole()
+        {
+            // two lines as the engine gives them: "ab cd" and "ef", 20 pixels high
+            string engine = Stream(Record('a', 11, 1, 20, 20), Record('b', 21, 1, 30, 20), Record(' ', 11, 1, 30, 20),
+                                   Record('c', 41, 1, 50, 20), Record('d', 51, 1, 60, 20), Record(' ', 41, 1, 60, 20), Record('\u0002', 11, 1, 60, 20),
+                                   Record('e', 11, 41, 20, 60), Record('f', 21, 41, 30, 60), Record(' ', 11, 41, 30, 60), Record('\u0002', 11, 41, 30, 60));
+            string tocr = Field<string>(Lines(engine), "gTextOut");
             int count = int.Parse(tocr.Split('\r')[0]);
 
             clsTextFormatPlain plain = new clsTextFormatPlain();
@@ -98,6 +104,63 @@ namespace Tests
             Assert.Equal("ab cd \u0002ef \u0002", Characters(items));
             // edges come back 0-based, sizes spanning both edges
             Assert.Equal(new short[] { 10, 0, 10, 20 }, new[] { items[0].XPos, items[0].YPos, items[0].XDim, items[0].YDim });
+        }
+
+        [Fact]
+        public void ALineTakesTheBoxOfAllItsFragmentsAndAOneLinePageItsHeight()
+        {
+            // two pieces of one line, the second reaching 6 pixels lower
+            clsTextFormat format = Lines(Stream(Record('a', 11, 1, 20, 20), Record('b', 21, 1, 30, 20), Record(' ', 11, 1, 30, 20), Record('\u0002', 11, 1, 30, 20),
+                                                Record('c', 101, 5, 110, 26), Record('d', 111, 5, 120, 26), Record(' ', 101, 5, 120, 26), Record('\u0002', 101, 5, 120, 26)));
+            Assert.EndsWith(string.Join("\u0001", '\u0002', 11, 1, 120, 26, 0, 0, 0) + "\r", Field<string>(format, "gTextOut"));
+            Assert.Equal(26, Field<int>(format, "AvgLineHeightNoPadding"));
+        }
+
+        static System.Drawing.Bitmap Blank()
+        {
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(1000, 200);
+            bmp.SetResolution(96, 96);
+            return bmp;
+        }
+
+        static string RtfBody(string rtf)
+        {
+            return rtf.Substring(rtf.LastIndexOf("\\fs20 ") + 6);
+        }
+
+        [Fact]
+        public void BothFormattersEndAWordAtALineBreakAndTakeCharacter255()
+        {
+            // no space record before the line breaks
+            string engine = Stream(Record('a', 11, 1, 20, 20), Record('b', 21, 1, 30, 20), Record('\u0002', 11, 1, 30, 20),
+                                   Record('c', 11, 41, 20, 60), Record('d', 21, 41, 30, 60), Record('\u0002', 11, 41, 30, 60),
+                                   Record('\u00ff', 11, 81, 20, 100), Record('\u0002', 11, 81, 20, 100));
+            using (frmGraphics frm = new frmGraphics())
+            {
+                string plain = new clsTextFormatPlain().FormatText(frm, engine, 96, 20);
+                Assert.Equal(new[] { "ab", "cd", "\u00ff" }, plain.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
+                string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Blank(), 20));
+                Assert.Equal(new[] { "ab", "cd", "\\u255?}" }, rtf.Split(new[] { "\\par\r\n" }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
+
+        [Fact]
+        public void RtfFallsBackToPlainTextWhenALineIsFarWiderThanThePage()
+        {
+            // a short line and one of 200 characters, which Courier New needs 1600 of the page's 1000 pixels for
+            string shortLine = Record('a', 501, 1, 510, 20) + "\r" + Record(' ', 501, 1, 510, 20) + "\r" + Record('\u0002', 501, 1, 510, 20);
+            string wideLine = string.Join("\r", Enumerable.Range(0, 200).Select(i => Record('m', 11 + 4 * i, 41, 14 + 4 * i, 60)))
+                + "\r" + Record(' ', 11, 41, 810, 60) + "\r" + Record('\u0002', 11, 41, 810, 60);
+            using (frmGraphics frm = new frmGraphics())
+            {
+                foreach (string[] lines in new[] { new[] { wideLine, shortLine }, new[] { shortLine, wideLine } })
+                {
+                    string engine = Stream(string.Join("\r", lines).Split('\r'));
+                    string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Blank(), 20));
+                    Assert.Contains("a \\par\r\n", rtf);
+                    Assert.DoesNotContain(" a", rtf);
+                }
+            }
         }
 
         [Fact]

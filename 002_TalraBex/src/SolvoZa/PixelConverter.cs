@@ -57,7 +57,7 @@ namespace SolvoZa
             }
             else
             {
-                gDPI = 1;
+                gDPI = baseDPI;
                 ToPixelRatio = 1;  // According to your DPI
                 ToUnitRatio = 1;  // According to your DPI
 

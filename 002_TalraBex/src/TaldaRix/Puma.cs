@@ -90,7 +90,7 @@ namespace TaldaRix
                 return "";
             }
 
-            return RecognizeEx((Bitmap)SrcImg, sRect);
+            return RecognizeEx(SrcImg as Bitmap ?? new Bitmap(SrcImg), sRect);
         }
 
         /// <summary>OCR an Image. Scanning the complete image or a section defined with sRect</summary>

@@ -20,6 +20,9 @@ namespace TalraBex
         [DllImport("dibapi.dll")]
         static extern void DestroyDIB(IntPtr hDIB);
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         public List<ocrLanguage> Languages = new List<ocrLanguage>();
 
         public RecognitionClass OCREngine;
@@ -93,7 +96,7 @@ namespace TalraBex
 
             if (SrcImg != null)
             {
-                SrcBmp = (Bitmap)SrcImg;
+                SrcBmp = SrcImg as Bitmap ?? new Bitmap(SrcImg);
                 txtOut = this.Recognize(SrcBmp, sRect);
             }
 
@@ -111,7 +114,7 @@ namespace TalraBex
             if (SrcImg != null)
             {
                 sRect = new Rectangle((int)sRectF.Left, (int)sRectF.Top, (int)sRectF.Width, (int)sRectF.Height);
-                SrcBmp = (Bitmap)SrcImg;
+                SrcBmp = SrcImg as Bitmap ?? new Bitmap(SrcImg);
                 txtOut = this.Recognize(SrcBmp, sRect);
             }
 
@@ -148,6 +151,7 @@ namespace TalraBex
 
             hBitmap = SrcBmp.GetHbitmap();
             ptrDIB = BitmapToDIB(hBitmap, System.IntPtr.Zero);
+            DeleteObject(hBitmap);
 
             //when not debugging report the start of the recognition
             if (!Debugger.IsAttached)

@@ -452,7 +452,7 @@ namespace TalraBex
                                         {
                                             para.LineFragObjsList.AddFirst(curLineFragObj);
                                             curLineFragObj.HasParagraph = (int)1;
-                                            sLineFragObj.ParagraphIndex = paragraphObjsLast;
+                                            curLineFragObj.ParagraphIndex = paragraphObjsLast;
                                             para.Text += curLineFragObj.Text + CHAR_CR + CHAR_SPACE;
                                             para.LineFragCount += 1;
 
@@ -641,7 +641,7 @@ namespace TalraBex
                                                 line.Rect.nTop = curLineFragObj.Rect.nTop;
                                             }
 
-                                            if (curLineFragObj.Rect.nBottom < line.Rect.nBottom)
+                                            if (curLineFragObj.Rect.nBottom > line.Rect.nBottom)
                                             {
                                                 line.Rect.nBottom = curLineFragObj.Rect.nBottom;
                                             }
@@ -837,10 +837,10 @@ namespace TalraBex
                 // Next Line is the line below the CurrentLine
                 NextLineIndex = CurLineIndex + 1;
 
+                dblSeqHeightAryNoPadding.Add(lineObjs[CurLineIndex].Rect.nBottom - lineObjs[CurLineIndex].Rect.nTop + 1);
+
                 if ((NextLineIndex <= lineObjsLast))
                 {
-                    dblSeqHeightAryNoPadding.Add(lineObjs[CurLineIndex].Rect.nBottom - lineObjs[CurLineIndex].Rect.nTop + 1);
-
                     hDiff = lineObjs[NextLineIndex].Rect.nBottom - lineObjs[CurLineIndex].Rect.nBottom;
 
                     hCheck = lineObjs[CurLineIndex].Height * LineHeightMult;

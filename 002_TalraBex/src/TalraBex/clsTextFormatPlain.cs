@@ -117,6 +117,7 @@ namespace TalraBex
                 objRTF.Append(gTextOut);
 
                 gTextOut = objRTF.ToString();
+                FontRTF.Dispose();
 
             }
             return gTextOut;
@@ -255,7 +256,7 @@ namespace TalraBex
                         {
                             LineNo = LineNo + 1;
                         }
-                        else if (Words[wordIndex].Text != "")
+                        if (Words[wordIndex].Text != "")
                         {
                             // End of word
                             wordIndex = wordIndex + 1;
@@ -294,7 +295,7 @@ namespace TalraBex
                     Array.Resize(ref Words, wordCount);
                 }
 
-                abcf = new ABCFLOAT[255];
+                abcf = new ABCFLOAT[256];
 
                 // Now find typical character width/height per line
                 // Save the widths for each string in Words to TWordInfo
@@ -390,7 +391,7 @@ namespace TalraBex
                                 Words[wordIndex].abc.abcfA = abcf[(int)CurChar].abcfA;
                                 Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[(int)CurChar].abcfA;
                             }
-                            CurChar = (byte)Words[wordIndex].Text[0];
+                            CurChar = (byte)Words[wordIndex].Text[Words[wordIndex].Text.Length - 1];
                             if (abcf[(int)CurChar].abcfB != 0.0f)
                             {
                                 Words[wordIndex].abc.abcfC = abcf[(int)CurChar].abcfC;
@@ -677,17 +678,21 @@ namespace TalraBex
 
         public float TextWidth(string txt)
         {
-            var g = gFrmReference.CreateGraphics();
-            g.PageUnit = GraphicsUnit.Pixel;
-            return g.MeasureString(
-                txt, gFrmReference.Font, -1, StringFormat.GenericTypographic).Width;
+            using (var g = gFrmReference.CreateGraphics())
+            {
+                g.PageUnit = GraphicsUnit.Pixel;
+                return g.MeasureString(
+                    txt, gFrmReference.Font, -1, StringFormat.GenericTypographic).Width;
+            }
         }
 
         public float TextHeight(string txt)
         {
-            var g = gFrmReference.CreateGraphics();
-            g.PageUnit = GraphicsUnit.Pixel;
-            return g.MeasureString(txt, gFrmReference.Font, -1, StringFormat.GenericTypographic).Height;
+            using (var g = gFrmReference.CreateGraphics())
+            {
+                g.PageUnit = GraphicsUnit.Pixel;
+                return g.MeasureString(txt, gFrmReference.Font, -1, StringFormat.GenericTypographic).Height;
+            }
         }
 
     }

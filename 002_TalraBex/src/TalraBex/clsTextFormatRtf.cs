@@ -331,6 +331,7 @@ namespace TalraBex
             // -1 marks that the count record has not been read yet; with empty input it stays -1
             // and false is returned.
             Results.Hdr.NumItems = -1;
+            AvgFontCount = 0;
             if (chars != "")
             {
                 string[] elmts = chars.Split(CHAR_CR);
@@ -366,8 +367,7 @@ namespace TalraBex
                 Results.Hdr.NumItems = WIpos;
                 result = true;
             }
-            // AvgFontCount is not reset here, so the divisor includes characters from earlier
-            // calls on the same instance.
+            // AvgFontCount is reset above, so the divisor counts only this call's characters.
             if (AvgFontCount > 0)
                 AvgFont = confid / AvgFontCount;
             
@@ -455,13 +455,13 @@ namespace TalraBex
                     for (i = 0; i <= Results.Hdr.NumItems - 1; i++)
                     {
                         ch = (char)Results.Item[i].OCRCha;
-                        // A space closes the current word only if it has text, so runs of spaces
-                        // never create empty words; a line marker only advances LPos.
+                        // A space or a line marker closes the current word only if it has text, so
+                        // runs of spaces never create empty words; a line marker also advances LPos.
                         if (ch == TOK_CHARLINE | ch == CHAR_SPACE)
                         {   // Character End / Line Break
                             if (ch == TOK_CHARLINE)
                                 LPos++;                            
-                            else if (WI[WIwrit].Text != "")
+                            if (WI[WIwrit].Text != "")
                             {
                                 WIwrit++;
                                 WI[WIwrit].Text = "";
@@ -581,7 +581,8 @@ namespace TalraBex
                         else if (GetTextExtentPoint32A(charhdc, WI[WIwrit].Text, WI[WIwrit].Text.Length, ref size) != 0)
                         {
                             // For longer words the full extent becomes B, then the first
-                            // character's A and C spacing are stored and subtracted from it.
+                            // character's A and the last character's C spacing are stored and
+                            // subtracted from it.
                             WI[WIwrit].abc.abcfA = 0;
                             WI[WIwrit].abc.abcfB = size.cx;
                             WI[WIwrit].abc.abcfC = 0;
@@ -597,7 +598,7 @@ namespace TalraBex
                                 WI[WIwrit].abc.abcfA = abc[(int)chind].abcfA;
                                 WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[(int)chind].abcfA;
                             }
-                            chind = (byte)WI[WIwrit].Text[0];
+                            chind = (byte)WI[WIwrit].Text[WI[WIwrit].Text.Length - 1];
                             if (abc[(int)chind].abcfB != 0)
                             {
                                 WI[WIwrit].abc.abcfC = abc[(int)chind].abcfC;
@@ -825,12 +826,16 @@ namespace TalraBex
                                 {
                                     MaxLineWidthTwips = LI[countLI].nwidthTwips;
                                     // Page width over the widest line so far: a 12500-twip line on
-                                    // an 11906-twip page gives about 0.95; factors of 0.75 or less
-                                    // are not taken and pxlHOrient keeps its earlier value.
+                                    // an 11906-twip page gives about 0.95; a factor of 0.75 or less
+                                    // is not taken and sets pxlHOrient to 0.
                                     float W_ScaleFactor = (float)PageWidthTwips / (float)LI[countLI].nwidthTwips;
                                     if (W_ScaleFactor > 0.75)
                                     {
                                         pxlHOrient = W_ScaleFactor;
+                                    }
+                                    else
+                                    {
+                                        pxlHOrient = 0;
                                     }
                                     
                                 }
@@ -850,8 +855,8 @@ namespace TalraBex
 
                         // Below 0.99 the pass repeats with ScaleX set to the fit factor; the font
                         // drops a point only when FontScale is already positive, so the first
-                        // retry only rescales and every later one also shrinks. If no factor was
-                        // ever taken, pxlHOrient is 0 and the next pass falls back to plain text.
+                        // retry only rescales and every later one also shrinks. If the widest line
+                        // gave no factor, pxlHOrient is 0 and the next pass falls back to plain text.
                         if (pxlHOrient < 0.99f)
                         { // Check for line width to exceed page width and retry formatting with smaller font
                             ScaleX = pxlHOrient;
@@ -916,6 +921,8 @@ namespace TalraBex
             charhdc = charg.GetHdc();
 
             charfontSize = FontSize;
+            if (charFont != null)
+                charFont.Dispose();
             charFont = new Font(FontName, FontSize, FontStyle.Regular);
             charoldfnt = SelectObject(charhdc, charFont.ToHfont());
 
@@ -938,6 +945,7 @@ namespace TalraBex
         {
             if (fontSize != charfontSize)
             {
+                charFont.Dispose();
                 charFont = new Font(FontName, fontSize, fStyle);
                 DeleteObject(SelectObject(charhdc, charFont.ToHfont()));
             }
@@ -995,18 +1003,22 @@ namespace TalraBex
 
         public float TextWidth(string txt)
         {
-            Graphics g = Frm.CreateGraphics();
-            g.PageUnit = GraphicsUnit.Pixel;
-            // Pixels measured with charFont itself, not with the GDI handle selected into charhdc.
-            return g.MeasureString(txt, charFont, -1, StringFormat.GenericTypographic).Width;
+            using (Graphics g = Frm.CreateGraphics())
+            {
+                g.PageUnit = GraphicsUnit.Pixel;
+                // Pixels measured with charFont itself, not with the GDI handle selected into charhdc.
+                return g.MeasureString(txt, charFont, -1, StringFormat.GenericTypographic).Width;
+            }
         }
 
         public float TextHeight(string txt)
         {
-            Graphics g = Frm.CreateGraphics();
-            g.PageUnit = GraphicsUnit.Pixel;
-            // The height of charFont's line for the string, in pixels.
-            return g.MeasureString(txt, charFont, -1, StringFormat.GenericTypographic).Height;
+            using (Graphics g = Frm.CreateGraphics())
+            {
+                g.PageUnit = GraphicsUnit.Pixel;
+                // The height of charFont's line for the string, in pixels.
+                return g.MeasureString(txt, charFont, -1, StringFormat.GenericTypographic).Height;
+            }
         }
         
     }
