@@ -5,8 +5,8 @@
  * registers it with Advise and stores a single delegate in it; the engine then calls the helper's
  * methods, which forward to that delegate. Every remove finds the first helper holding an equal
  * delegate and unadvises it by its cookie. When that helper was the last one, the remove releases
- * the connection point so the next add starts over, and all adds and removes lock on the provider
- * instance.
+ * the connection point so the next add starts over; Dispose does so for all the helpers left. All
+ * adds, removes and Dispose lock on the provider instance.
  */
 namespace TIGERLib
 {
@@ -379,11 +379,24 @@ namespace TIGERLib
         }
 
         /// <summary>
-        /// Only suppresses finalization and leaves the helper list and the connection point as they
-        /// are.
+        /// Unadvises every helper still added and releases the connection point, as the last remove
+        /// does, so the engine stops calling the handlers and the next add calls Init again.
         /// </summary>
         public void Dispose()
         {
+            lock (this)
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_IRecognitionEvents_SinkHelper helper in this.m_aEventSinkHelpers)
+                    {
+                        this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             GC.SuppressFinalize(this);
         }
     }
