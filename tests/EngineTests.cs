@@ -66,7 +66,10 @@ namespace Tests
                 System.GC.Collect();
                 System.GC.WaitForPendingFinalizers();
                 process.Refresh();
-                first = i == 0 ? process.WorkingSet64 : first;
+                if (i == 0)
+                {
+                    first = process.WorkingSet64;
+                }
             }
             puma.Close();
             // a handle left behind holds a copy of the page, 36 MB

@@ -148,14 +148,14 @@ namespace Tests
         public void RtfFallsBackToPlainTextWhenALineIsFarWiderThanThePage()
         {
             // a short line and one of 200 characters, which Courier New needs 1600 of the page's 1000 pixels for
-            string shortLine = Record('a', 501, 1, 510, 20) + "\r" + Record(' ', 501, 1, 510, 20) + "\r" + Record('\u0002', 501, 1, 510, 20);
-            string wideLine = string.Join("\r", Enumerable.Range(0, 200).Select(i => Record('m', 11 + 4 * i, 41, 14 + 4 * i, 60)))
-                + "\r" + Record(' ', 11, 41, 810, 60) + "\r" + Record('\u0002', 11, 41, 810, 60);
+            string[] shortLine = { Record('a', 501, 1, 510, 20), Record(' ', 501, 1, 510, 20), Record('\u0002', 501, 1, 510, 20) };
+            string[] wideLine = Enumerable.Range(0, 200).Select(i => Record('m', 11 + 4 * i, 41, 14 + 4 * i, 60))
+                .Concat(new[] { Record(' ', 11, 41, 810, 60), Record('\u0002', 11, 41, 810, 60) }).ToArray();
             using (frmGraphics frm = new frmGraphics())
             {
-                foreach (string[] lines in new[] { new[] { wideLine, shortLine }, new[] { shortLine, wideLine } })
+                foreach (string[][] lines in new[] { new[] { wideLine, shortLine }, new[] { shortLine, wideLine } })
                 {
-                    string engine = Stream(string.Join("\r", lines).Split('\r'));
+                    string engine = Stream(lines[0].Concat(lines[1]).ToArray());
                     string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Blank(), 20));
                     Assert.Contains("a \\par\r\n", rtf);
                     Assert.DoesNotContain(" a", rtf);
