@@ -116,13 +116,6 @@ namespace Tests
             Assert.Equal(26, Field<int>(format, "AvgLineHeightNoPadding"));
         }
 
-        static System.Drawing.Bitmap Blank()
-        {
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(1000, 200);
-            bmp.SetResolution(96, 96);
-            return bmp;
-        }
-
         static string RtfBody(string rtf)
         {
             return rtf.Substring(rtf.LastIndexOf("\\fs20 ") + 6);
@@ -139,7 +132,7 @@ namespace Tests
             {
                 string plain = new clsTextFormatPlain().FormatText(frm, engine, 96, 20);
                 Assert.Equal(new[] { "ab", "cd", "\u00ff" }, plain.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
-                string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Blank(), 20));
+                string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Behind.Page(), 20));
                 Assert.Equal(new[] { "ab", "cd", "\\u255?}" }, rtf.Split(new[] { "\\par\r\n" }, StringSplitOptions.RemoveEmptyEntries));
             }
         }
@@ -156,7 +149,7 @@ namespace Tests
                 foreach (string[][] lines in new[] { new[] { wideLine, shortLine }, new[] { shortLine, wideLine } })
                 {
                     string engine = Stream(lines[0].Concat(lines[1]).ToArray());
-                    string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Blank(), 20));
+                    string rtf = RtfBody(new clsTextFormatRtf().FormatText(frm, engine, Behind.Page(), 20));
                     Assert.Contains("a \\par\r\n", rtf);
                     Assert.DoesNotContain(" a", rtf);
                 }
