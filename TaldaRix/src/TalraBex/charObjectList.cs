@@ -28,7 +28,7 @@ namespace TalraBex
         }
 
         //Insert a CharObject at the end of the list
-        public void AddFirst(CHAROBJECT insertItem)    
+        public void AddLast(CHAROBJECT insertItem)    
         {    
             if (IsEmpty())
             {
@@ -43,7 +43,7 @@ namespace TalraBex
         }
 
         //Insert a CharObject at the beginning of the list
-        public void AddLast(CHAROBJECT insertItem)    
+        public void AddFirst(CHAROBJECT insertItem)    
         {    
             if (IsEmpty())
             {

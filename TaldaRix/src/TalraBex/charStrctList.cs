@@ -34,7 +34,7 @@ namespace TalraBex
         }
 
         // Insert a new item at the end of the list
-        internal void AddFirst(CHARSTRCT insertItem)
+        internal void AddLast(CHARSTRCT insertItem)
         {
             if (IsEmpty())
             {
@@ -48,7 +48,7 @@ namespace TalraBex
         }
 
         // Insert a new item at the front of the list
-        void AddLast(CHARSTRCT insertItem)
+        void AddFirst(CHARSTRCT insertItem)
         {
             if (IsEmpty())
             {

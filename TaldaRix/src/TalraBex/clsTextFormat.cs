@@ -201,7 +201,7 @@ namespace TalraBex
                                         tmpLineFragObj.Text += tmp_WordObj.Text + CHAR_SPACE;
 
                                         // Insert a WordObj to the WordObjs collection - add node to end of linked list
-                                        tmpLineFragObj.WordObjsList.AddFirst(tmp_WordObj);
+                                        tmpLineFragObj.WordObjsList.AddLast(tmp_WordObj);
 
                                         tmpLineFragObj.Width = (tmpLineFragObj.Rect.nRight - tmpLineFragObj.Rect.nLeft);
                                         tmpLineFragObj.Height = (tmpLineFragObj.Rect.nBottom - tmpLineFragObj.Rect.nTop);
@@ -297,7 +297,7 @@ namespace TalraBex
                                             tmp_WordObj.Text += Sary[0][0];
 
                                             // Insert a CharObj to the CharObjs collection - add node to end of linked list
-                                            tmp_WordObj.CharObjsList.AddFirst(curCharObj);
+                                            tmp_WordObj.CharObjsList.AddLast(curCharObj);
 
                                             tmp_WordObj.Width = (tmp_WordObj.Rect.nRight - tmp_WordObj.Rect.nLeft);
                                             tmp_WordObj.Height = (tmp_WordObj.Rect.nBottom - tmp_WordObj.Rect.nTop);
@@ -380,7 +380,7 @@ namespace TalraBex
                     PARAGRAPHSTRCT para = paragraphObjs[paragraphObjsLast];
                     para.Index = paragraphObjsLast;
                     para.LineFragObjsList = new lineFragStrctList();
-                    para.LineFragObjsList.AddFirst(sLineFragObj);
+                    para.LineFragObjsList.AddLast(sLineFragObj);
                     para.Text += sLineFragObj.Text + CHAR_CR;
                     para.LineFragCount = 1;
                     para.Rect = sLineFragObj.Rect;
@@ -450,7 +450,7 @@ namespace TalraBex
 
                                         if (!ParagraphWillMerge(paragraphObjsLast, tmpRect))
                                         {
-                                            para.LineFragObjsList.AddFirst(curLineFragObj);
+                                            para.LineFragObjsList.AddLast(curLineFragObj);
                                             curLineFragObj.HasParagraph = (int)1;
                                             curLineFragObj.ParagraphIndex = paragraphObjsLast;
                                             para.Text += curLineFragObj.Text + CHAR_CR + CHAR_SPACE;
@@ -546,7 +546,7 @@ namespace TalraBex
                     line.Index = lineObjsLast;
 
                     line.LineFragObjsList = new lineFragStrctList();
-                    line.LineFragObjsList.AddFirst(sLineFragObj);
+                    line.LineFragObjsList.AddLast(sLineFragObj);
 
                     line.Text += sLineFragObj.Text + CHAR_SPACE;
 
@@ -619,7 +619,7 @@ namespace TalraBex
                                     {
                                         if (LineFragNoneOnTop(line, curLineFragObj))
                                         {
-                                            line.LineFragObjsList.AddFirst(curLineFragObj);
+                                            line.LineFragObjsList.AddLast(curLineFragObj);
 
                                             curLineFragObj.HasLine = (int)1;
 
@@ -742,7 +742,7 @@ namespace TalraBex
                 loop1 = 0;
                 while (loop1 < line.LineFragCount)
                 {
-                    newStrctList.AddFirst(tmpFrags[loop1]);
+                    newStrctList.AddLast(tmpFrags[loop1]);
                     line.Text += tmpFrags[loop1].Text + CHAR_SPACE;
                     loop1++;
                 }

@@ -35,7 +35,7 @@ namespace TalraBex
         /// Links the new node after the current tail and moves lastNode onto it, so repeated calls
         /// keep the order of insertion.
         /// </summary>
-        internal void AddFirst(LINEFRAGSTRCT insertItem)
+        internal void AddLast(LINEFRAGSTRCT insertItem)
         {
             if (IsEmpty())
                 firstNode = lastNode = new lineFragStrctListNode(insertItem);
@@ -47,7 +47,7 @@ namespace TalraBex
         /// Puts the new node in front of the current head; the tail only changes when the list was
         /// empty.
         /// </summary>
-        internal void AddLast(LINEFRAGSTRCT insertItem)
+        internal void AddFirst(LINEFRAGSTRCT insertItem)
         {
             if (IsEmpty())
                 firstNode = lastNode = new lineFragStrctListNode(insertItem);

@@ -28,7 +28,7 @@ namespace TalraBex
         }
 
         //Insert a PixObject at the end of the list
-        public void AddFirst(PIXOBJECT insertItem)    
+        public void AddLast(PIXOBJECT insertItem)    
         {    
             if (IsEmpty())
             {
@@ -43,7 +43,7 @@ namespace TalraBex
         }
 
         //Insert a PixObject at the beginning of the list
-        public void AddLast(PIXOBJECT insertItem)    
+        public void AddFirst(PIXOBJECT insertItem)    
         {    
             if (IsEmpty())
             {

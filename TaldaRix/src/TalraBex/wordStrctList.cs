@@ -34,7 +34,7 @@ namespace TalraBex
         }
 
         // Insert a new item at the end of the list
-        internal void AddFirst(WORDSTRCT insertItem)
+        internal void AddLast(WORDSTRCT insertItem)
         {
             if (IsEmpty())
             {
@@ -48,7 +48,7 @@ namespace TalraBex
         }
 
         // Insert a new item at the front of the list
-        internal void AddLast(WORDSTRCT insertItem)
+        internal void AddFirst(WORDSTRCT insertItem)
         {
             if (IsEmpty())
             {
