@@ -16,7 +16,7 @@ namespace TIGERLib
     /// declaration order must match its vtable; reordering or inserting members would send calls to
     /// the wrong native method. The DispId values are the IDs used for late-bound calls.
     /// </summary>
-    [Guid("229C106F-829F-11D2-BA6E-0000E8D9FDF6"), TypeLibType(0x1040)]
+    [Guid("229C106F-829F-11D2-BA6E-0000E8D9FDF6"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     [ComImport]
     public interface IRecognition
     {

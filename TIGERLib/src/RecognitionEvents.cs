@@ -123,13 +123,11 @@ namespace TIGERLib
         private void Init()
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint ppCP = null;
-            // Interface ID of the connection point to look up, built from its 16 bytes and passed
-            // by ref as FindConnectionPoint requires.
-            Guid riid = new Guid(new byte[] { 
-                0x71, 0x10, 0x9c, 0x22, 0x9f, 130, 210, 0x11, 0xba, 110, 0, 0, 0xe8, 0xd9, 0xfd, 0xf6
-             });
+            // Interface ID of the connection point to look up, the events interface's, passed by ref
+            // as FindConnectionPoint requires.
+            Guid riid = typeof(_IRecognitionEvents).GUID;
             this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)ppCP;
+            this.m_ConnectionPoint = ppCP;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 

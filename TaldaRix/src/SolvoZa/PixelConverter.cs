@@ -68,7 +68,7 @@ namespace SolvoZa
         {
             // Multiplies by the 300-DPI factor and by DPI / 300, then rounds: 1 inch at 150 DPI
             // gives 300 * 0.5 = 150 pixels.
-            value = (float)value * ToPixelConversion[(int)unit] * ToPixelRatio;
+            value = value * ToPixelConversion[(int)unit] * ToPixelRatio;
             return (int) Math.Round( value );  // According to your DPI 
         }
 
@@ -76,7 +76,7 @@ namespace SolvoZa
         {
             // Rescales a pixel count from this DPI to newDpi with rounding: 300 pixels at 300 DPI
             // become 96 at 96 DPI.
-            return (int) Math.Round( value / (float) gDPI * newDpi );  // According to your DPI 
+            return (int) Math.Round( value / gDPI * newDpi );  // According to your DPI 
         }
 
         public float ToPoint(int value)
@@ -108,7 +108,7 @@ namespace SolvoZa
 
         public float ToMetricUnit(int value, PixelConverterUnit unit)
         {
-            return (float)value * ToUnitConversion[(int)unit] * ToUnitRatio;    // According to your DPI 
+            return value * ToUnitConversion[(int)unit] * ToUnitRatio;    // According to your DPI 
         }
 
     }

@@ -62,7 +62,7 @@ namespace TalraBex
         {
             if (IsEmpty())    // throw exception if List is empty
             {
-                throw new TalraBex.EmptyListException(Name);
+                throw new EmptyListException(Name);
             }
 
             CHAROBJECT removeItem = firstNode.Data;  // retrieve data being removed
@@ -85,7 +85,7 @@ namespace TalraBex
         {
             if (IsEmpty())
             {
-                throw new TalraBex.EmptyListException(Name);
+                throw new EmptyListException(Name);
             }
 
             CHAROBJECT removeItem = lastNode.Data;

@@ -70,7 +70,7 @@ namespace TalraBex
             CHARSTRCT removeItem = firstNode.Data;
 
             // reset references if list contains only one item
-            if ((System.Object)firstNode == (System.Object)lastNode)
+            if (firstNode == lastNode)
             {
                 firstNode = lastNode = null;
             }
@@ -92,7 +92,7 @@ namespace TalraBex
             CHARSTRCT removeItem = lastNode.Data;
 
             // reset references if list contains only one item
-            if ((System.Object)firstNode == (System.Object)lastNode)
+            if (firstNode == lastNode)
             {
                 firstNode = lastNode = null;
             }
@@ -101,7 +101,7 @@ namespace TalraBex
                 charStrctListNode current = firstNode;
 
                 // loop while current node is not lastNode
-                while ((System.Object)current.Next != (System.Object)lastNode)
+                while (current.Next != lastNode)
                 {
                     current = current.Next;
                 }

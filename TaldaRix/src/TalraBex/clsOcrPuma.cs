@@ -146,11 +146,8 @@ namespace TalraBex
 
             OCREngine.Language = this.language;
 
-            IntPtr ptrDIB = new IntPtr();
-            IntPtr hBitmap = new IntPtr();
-
-            hBitmap = SrcBmp.GetHbitmap();
-            ptrDIB = BitmapToDIB(hBitmap, System.IntPtr.Zero);
+            IntPtr hBitmap = SrcBmp.GetHbitmap();
+            IntPtr ptrDIB = BitmapToDIB(hBitmap, IntPtr.Zero);
             DeleteObject(hBitmap);
 
             //when not debugging report the start of the recognition
@@ -227,16 +224,16 @@ namespace TalraBex
                         catch (IOException) { }
                     }
                 }
-                catch (System.Runtime.InteropServices.COMException evt)
+                catch (COMException ex)
                 {
-                    if (evt.Message.Contains("Empty page"))
+                    if (ex.Message.Contains("Empty page"))
                     {
                         MessageBox.Show("No text was found.", PUMA_AppName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         txtOut = "";
                     }
                     else
                     {
-                        MessageBox.Show("PUMA OCREngine Error." + evt.Message, PUMA_AppName,MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("PUMA OCREngine Error." + ex.Message, PUMA_AppName,MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }

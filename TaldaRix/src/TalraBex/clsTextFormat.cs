@@ -145,7 +145,7 @@ namespace TalraBex
                     }
                     else
                     {
-                        Sary = str.Split((char)TOK_CHARPARAM);
+                        Sary = str.Split(TOK_CHARPARAM);
 
                         if (Sary[0] != "")
                         {
@@ -451,7 +451,7 @@ namespace TalraBex
                                         if (!ParagraphWillMerge(paragraphObjsLast, tmpRect))
                                         {
                                             para.LineFragObjsList.AddLast(curLineFragObj);
-                                            curLineFragObj.HasParagraph = (int)1;
+                                            curLineFragObj.HasParagraph = 1;
                                             curLineFragObj.ParagraphIndex = paragraphObjsLast;
                                             para.Text += curLineFragObj.Text + CHAR_CR + CHAR_SPACE;
                                             para.LineFragCount += 1;
@@ -536,7 +536,7 @@ namespace TalraBex
 
                 if (sLineFragObj.HasLine != 1)
                 {
-                    sLineFragObj.HasLine = (int)1;
+                    sLineFragObj.HasLine = 1;
 
                     lineObjsLast += 1;
 
@@ -598,7 +598,7 @@ namespace TalraBex
                                         if (sTop < curTop)
                                         {
                                             tmp = sBottom - curTop;
-                                            pct = (float)(tmp / curHeight * 100.0f);
+                                            pct = tmp / curHeight * 100.0f;
                                             if (pct >= MinOverlapPct)
                                             {
                                                 CheckRect = 1;
@@ -607,7 +607,7 @@ namespace TalraBex
                                         else
                                         {
                                             tmp = curBottom - sTop;
-                                            pct = (float)(tmp / curHeight * 100.0f);
+                                            pct = tmp / curHeight * 100.0f;
                                             if (pct >= MinOverlapPct)
                                             {
                                                 CheckRect = 1;
@@ -621,7 +621,7 @@ namespace TalraBex
                                         {
                                             line.LineFragObjsList.AddLast(curLineFragObj);
 
-                                            curLineFragObj.HasLine = (int)1;
+                                            curLineFragObj.HasLine = 1;
 
                                             line.Text += curLineFragObj.Text + CHAR_SPACE;
                                             line.LineFragCount += 1;
@@ -712,7 +712,7 @@ namespace TalraBex
                 LINESTRCT line = lineObjs[lIndex];
                 line.Text = "";
 
-                tmpFrags = new LINEFRAGSTRCT[(int)line.LineFragCount];
+                tmpFrags = new LINEFRAGSTRCT[line.LineFragCount];
 
                 loop1 = 0;
                 lineFragStrctListNode CurNode = lineObjs[lIndex].LineFragObjsList.First();
@@ -829,8 +829,8 @@ namespace TalraBex
             float hDiff = 0.0f;
             float hCheck = 0.0f;
 
-            List<double> dblSeqHeightAry = new List<double>() { };
-            List<double> dblSeqHeightAryNoPadding = new List<double>() { };
+            List<double> dblSeqHeightAry = new List<double>();
+            List<double> dblSeqHeightAryNoPadding = new List<double>();
 
             for (CurLineIndex = 1; CurLineIndex <= lineObjsLast; CurLineIndex++)
             {
@@ -1041,28 +1041,23 @@ namespace TalraBex
         {
             double average = getAverage(doubleList);
             double sumOfSquares = 0.0;
-            double tmp;
 
             foreach (double value in doubleList)
             {
-                tmp = (double)value;
-
-                sumOfSquares += tmp * tmp;
+                sumOfSquares += value * value;
             }
 
-            double _doubleAverageOfSquares = sumOfSquares / (double)(doubleList.Count);
-            return Math.Sqrt(_doubleAverageOfSquares - (average * average));
+            double averageOfSquares = sumOfSquares / doubleList.Count;
+            return Math.Sqrt(averageOfSquares - (average * average));
         }
 
         double getAverage(List<double> doubleList)
         {
             double total = 0.0;
-            double tmp;
 
             foreach (double value in doubleList)
             {
-                tmp = (double)value;
-                total += tmp;
+                total += value;
             }
             return total / doubleList.Count;
 

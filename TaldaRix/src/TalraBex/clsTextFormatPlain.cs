@@ -29,7 +29,7 @@ namespace TalraBex
         private static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
 
         [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
-        private static extern int DeleteObject(IntPtr hDC);
+        private static extern int DeleteObject(IntPtr hObject);
 
         [DllImport("gdi32.dll", EntryPoint = "GetCharABCWidthsFloatA")]
         private static extern int GetCharABCWidthsFloatA(IntPtr hdc, int iFirstChar, int iLastChar, ref ABCFLOAT lpABCF);
@@ -101,7 +101,7 @@ namespace TalraBex
 
                 FontRTF = new System.Drawing.Font(FontNameRTF, FontSizeRTF);
 
-                RTF.RTFBuilder objRTF = new RTF.RTFBuilder(FontNameRTF, (float)FontSizeRTF * 2, "fnil");
+                RTF.RTFBuilder objRTF = new RTF.RTFBuilder(FontNameRTF, FontSizeRTF * 2, "fnil");
 
                 // Build the Text
 
@@ -212,7 +212,7 @@ namespace TalraBex
 
             string sSpaces = new string(' ', 1000);
 
-            int XPelsPerMeter = (int)((float)(double)(XPelsPerInch / 2.54) * 100.0f);
+            int XPelsPerMeter = (int)((float)(XPelsPerInch / 2.54) * 100.0f);
 
             gResults.Hdr.YPixelsPerInch = XPelsPerMeter;
             gResults.Hdr.XPixelsPerInch = XPelsPerMeter;
@@ -225,7 +225,7 @@ namespace TalraBex
                 return sRet;
             }
 
-            character = (char)' ';
+            character = CHAR_SPACE;
             gfx = frm.CreateGraphics();
             gfx.PageUnit = GraphicsUnit.Pixel;
 
@@ -304,7 +304,6 @@ namespace TalraBex
                 AvgWordWidth = 0.0f;
                 AvgWordHeight = 0.0f;
 
-                wordIndex = 0;
                 for (wordIndex = 0; wordIndex <= wordCount - 1; wordIndex++)
                 {
                     retOcrResultsOk = false;
@@ -314,7 +313,6 @@ namespace TalraBex
                     Words[wordIndex].MaxX = gMINLONG;
                     Words[wordIndex].MinY = gMAXLONG;
                     Words[wordIndex].MaxY = gMINLONG;
-                    i = Words[wordIndex].ResultsInd;
                     for (i = Words[wordIndex].ResultsInd; i <= Words[wordIndex].ResultsInd + Words[wordIndex].Text.Length - 1; i++)
                     {
                         if (gResults.Item[i].XPos < Words[wordIndex].MinX)
@@ -360,15 +358,15 @@ namespace TalraBex
                     if (Words[wordIndex].Text.Length == 1)
                     {
                         CurChar = (byte)Words[wordIndex].Text[0];
-                        if (abcf[(int)CurChar].abcfB != 0.0f)
+                        if (abcf[CurChar].abcfB != 0.0f)
                         {
-                            Words[wordIndex].abc = abcf[(int)CurChar];
-                            size.cx = (int)abcf[(int)CurChar].abcfB;
+                            Words[wordIndex].abc = abcf[CurChar];
+                            size.cx = (int)abcf[CurChar].abcfB;
                         }
-                        else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[(int)CurChar]) != 0)
+                        else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[CurChar]) != 0)
                         {
-                            Words[wordIndex].abc = abcf[(int)CurChar];
-                            size.cx = (int)abcf[(int)CurChar].abcfB;
+                            Words[wordIndex].abc = abcf[CurChar];
+                            size.cx = (int)abcf[CurChar].abcfB;
                         }
                         size.cy = 0;
                     }
@@ -381,26 +379,26 @@ namespace TalraBex
                             Words[wordIndex].abc.abcfC = 0;
 
                             CurChar = (byte)Words[wordIndex].Text[0];
-                            if (abcf[(int)CurChar].abcfB != 0.0f)
+                            if (abcf[CurChar].abcfB != 0.0f)
                             {
-                                Words[wordIndex].abc.abcfA = abcf[(int)CurChar].abcfA;
-                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[(int)CurChar].abcfA;
+                                Words[wordIndex].abc.abcfA = abcf[CurChar].abcfA;
+                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[CurChar].abcfA;
                             }
-                            else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[(int)CurChar]) != 0)
+                            else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[CurChar]) != 0)
                             {
-                                Words[wordIndex].abc.abcfA = abcf[(int)CurChar].abcfA;
-                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[(int)CurChar].abcfA;
+                                Words[wordIndex].abc.abcfA = abcf[CurChar].abcfA;
+                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[CurChar].abcfA;
                             }
                             CurChar = (byte)Words[wordIndex].Text[Words[wordIndex].Text.Length - 1];
-                            if (abcf[(int)CurChar].abcfB != 0.0f)
+                            if (abcf[CurChar].abcfB != 0.0f)
                             {
-                                Words[wordIndex].abc.abcfC = abcf[(int)CurChar].abcfC;
-                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[(int)CurChar].abcfC;
+                                Words[wordIndex].abc.abcfC = abcf[CurChar].abcfC;
+                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[CurChar].abcfC;
                             }
-                            else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[(int)CurChar]) != 0)
+                            else if (GetCharABCWidthsFloatA(hdc, CurChar, CurChar, ref abcf[CurChar]) != 0)
                             {
-                                Words[wordIndex].abc.abcfC = abcf[(int)CurChar].abcfC;
-                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[(int)CurChar].abcfC;
+                                Words[wordIndex].abc.abcfC = abcf[CurChar].abcfC;
+                                Words[wordIndex].abc.abcfB = Words[wordIndex].abc.abcfB - abcf[CurChar].abcfC;
                             }
                             size.cx = (int)Words[wordIndex].abc.abcfB;
                         }
@@ -423,14 +421,14 @@ namespace TalraBex
                 abcf = null;
                 if (NumWordsWidth != 0 && AvgWordWidth > 0.0f)
                 {
-                    AvgWordWidth = (float)(AvgWordWidth / NumWordsWidth);
+                    AvgWordWidth = AvgWordWidth / NumWordsWidth;
                     if (NumWordsHeight != 0 && AvgWordHeight > 0.0f)
                     {
-                        AvgWordHeight = (float)(AvgWordHeight / NumWordsHeight);
+                        AvgWordHeight = AvgWordHeight / NumWordsHeight;
                     }
                     else
                     {
-                        AvgWordHeight = 2.0f * (float)AvgWordWidth;
+                        AvgWordHeight = 2.0f * AvgWordWidth;
                     }
 
                     // Now construct Text string with spaces etc
@@ -438,7 +436,7 @@ namespace TalraBex
                     fLineYDev = TextHeight(" ");
                     BlankLineThreshPix = (int)(fLineYDev / AvgWordHeight * LINE_ADJUST);
                     fX = (IndentSpace * gFormattingInfo.MinXSpaceFac) / AvgWordWidth / fLineYDev;
-                    fY = (gFormattingInfo.MinYSpaceFac) / AvgWordHeight * fLineYDev;
+                    fY = gFormattingInfo.MinYSpaceFac / AvgWordHeight * fLineYDev;
 
                     gTextOut = "";
 

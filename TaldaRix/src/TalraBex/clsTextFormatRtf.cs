@@ -96,7 +96,7 @@ namespace TalraBex
         static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
 
         [DllImport("gdi32.dll")]
-        static extern int DeleteObject(IntPtr hDC);
+        static extern int DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// ANSI GDI calls that measure with whatever font is selected into charhdc, so they only
@@ -301,12 +301,11 @@ namespace TalraBex
                 // and may shrink it while retrying.
                 gTextOut = FormatResults(frm, Bmp, AvgLineHeight);
 
-                float marginInches;
                 // 75 is converted as a pixel count of the scan: at 300 DPI that is 75 * 4.8 = 360
                 // twips for each of the two non-zero margins.
-                marginInches = 75;
+                int marginPixels = 75;
                 rtf.PaperSize(pcBmp.ToTwips(Bmp.Width), pcBmp.ToTwips(Bmp.Height));
-                rtf.PageMargins(pcBmp.ToTwips((int)marginInches), pcBmp.ToTwips((int)marginInches), 0, 0);
+                rtf.PageMargins(pcBmp.ToTwips(marginPixels), pcBmp.ToTwips(marginPixels), 0, 0);
                 rtf.Font(charFont.Name, "fnil");
                 // Doubled because RTF counts font sizes in half-points.
                 rtf.FontSize(charFont.Size * 2);
@@ -546,7 +545,7 @@ namespace TalraBex
                         // Every word has at least one character, so itmCnt is never zero; a
                         // five-letter word with two flagged characters gives 40% and is marked
                         // excluded.
-                        float badPercent = ((float) itmbadCnt / (float) itmCnt) * 100;
+                        float badPercent = (float)itmbadCnt / itmCnt * 100;
                         if (badPercent > 20) Paragraph = true;
                         
                         // Shifting by MinPageX makes the leftmost character on the page start at
@@ -564,13 +563,13 @@ namespace TalraBex
                             // character codes above 255 wrap.
                             chind = (byte)WI[WIwrit].Text[0];
                             // A single-character word is sized by its B, the black-box width.
-                            if (abc[(int)chind].abcfB != 0)
+                            if (abc[chind].abcfB != 0)
                             {
-                                WI[WIwrit].abc = abc[(int)chind];
+                                WI[WIwrit].abc = abc[chind];
 
                                 size.cx = (int)abc[chind].abcfB;
                             }
-                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[(int)chind]) != 0)
+                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[chind]) != 0)
                             {
                                 WI[WIwrit].abc = abc[chind];
                                 size.cx = (int)abc[chind].abcfB;
@@ -593,21 +592,21 @@ namespace TalraBex
                                 WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[chind].abcfA;
 
                             }
-                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[(int)chind]) != 0)
+                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[chind]) != 0)
                             {
-                                WI[WIwrit].abc.abcfA = abc[(int)chind].abcfA;
-                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[(int)chind].abcfA;
+                                WI[WIwrit].abc.abcfA = abc[chind].abcfA;
+                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[chind].abcfA;
                             }
                             chind = (byte)WI[WIwrit].Text[WI[WIwrit].Text.Length - 1];
-                            if (abc[(int)chind].abcfB != 0)
+                            if (abc[chind].abcfB != 0)
                             {
-                                WI[WIwrit].abc.abcfC = abc[(int)chind].abcfC;
-                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[(int)chind].abcfC;
+                                WI[WIwrit].abc.abcfC = abc[chind].abcfC;
+                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[chind].abcfC;
                             }
-                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[(int)chind]) != 0)
+                            else if (GetCharABCWidthsFloatA(charhdc, chind, chind, ref abc[chind]) != 0)
                             {
-                                WI[WIwrit].abc.abcfC = abc[(int)chind].abcfC;
-                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[(int)chind].abcfC;
+                                WI[WIwrit].abc.abcfC = abc[chind].abcfC;
+                                WI[WIwrit].abc.abcfB = WI[WIwrit].abc.abcfB - abc[chind].abcfC;
                             }
                             size.cx = (int)WI[WIwrit].abc.abcfB;
 
@@ -633,8 +632,8 @@ namespace TalraBex
 
                     // The ratio maps scan pixels to screen pixels: a 96 DPI screen and a 300 DPI
                     // scan give 0.32 horizontally and, after ScaleY 0.90, 0.288 vertically.
-                    Char_WidthPxl = (float)((float)docDpiX / (float)hres);
-                    Char_HeightPxl = (float)((float)docDpiY / (float)vres) *1;
+                    Char_WidthPxl = (float)docDpiX / hres;
+                    Char_HeightPxl = (float)docDpiY / vres;
                     
                     Char_WidthPxl = Char_WidthPxl * ScaleX;
                     Char_HeightPxl = Char_HeightPxl * ScaleY;
@@ -657,10 +656,10 @@ namespace TalraBex
                         // height before the word is padded out to its column.
                         float NewMinXSpaceFac = TextWidth_Spc * FI.MinXSpaceFac  / Char_WidthPxl / TextHeight_Spc;
                         // The smallest vertical gap, in scan pixels, that produces blank lines.
-                        float NewMinYSpaceFac = (FI.MinYSpaceFac) / Char_HeightPxl * TextHeight_Spc;
+                        float NewMinYSpaceFac = FI.MinYSpaceFac / Char_HeightPxl * TextHeight_Spc;
                         // One text line expressed in scan pixels: a 16-pixel line at a ratio of
                         // 0.288 gives 55.
-                        int LineHeightCalc = (int)((float)TextHeight_Spc  / Char_HeightPxl * LineHeightScale);
+                        int LineHeightCalc = (int)(TextHeight_Spc / Char_HeightPxl * LineHeightScale);
 
                         txt = "";
                         WIwrit = 0;
@@ -813,7 +812,7 @@ namespace TalraBex
                             // When more than 20% of the words counted in hCntX were also counted
                             // in LCountY, the line is marked excluded and skipped by the
                             // page-width check.
-                            float badPercent = ((float)LCountY / (float)hCntX) * 100;
+                            float badPercent = (float)LCountY / hCntX * 100;
                             if (badPercent > 20)
                             {  
                                 LI[countLI].excludeLine = true;
@@ -828,7 +827,7 @@ namespace TalraBex
                                     // Page width over the widest line so far: a 12500-twip line on
                                     // an 11906-twip page gives about 0.95; a factor of 0.75 or less
                                     // is not taken and sets pxlHOrient to 0.
-                                    float W_ScaleFactor = (float)PageWidthTwips / (float)LI[countLI].nwidthTwips;
+                                    float W_ScaleFactor = (float)PageWidthTwips / LI[countLI].nwidthTwips;
                                     if (W_ScaleFactor > 0.75)
                                     {
                                         pxlHOrient = W_ScaleFactor;

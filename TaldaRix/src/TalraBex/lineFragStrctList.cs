@@ -63,7 +63,7 @@ namespace TalraBex
 
             // A single node is both head and tail, so both references are cleared together to
             // restore the empty state.
-            if ((firstNode == lastNode))
+            if (firstNode == lastNode)
                 firstNode = lastNode = null;
             else
                 firstNode = firstNode.Next;
@@ -77,7 +77,7 @@ namespace TalraBex
 
             LINEFRAGSTRCT removeItem = lastNode.Data;
 
-            if ((firstNode == lastNode))
+            if (firstNode == lastNode)
                 firstNode = lastNode = null;
             else
             {
@@ -85,7 +85,7 @@ namespace TalraBex
                 // the head, costing time proportional to the list length.
                 lineFragStrctListNode current = firstNode;
 
-                while ((current.Next != lastNode))
+                while (current.Next != lastNode)
                     current = current.Next;
                 lastNode = current;
                 // Cutting this link makes the new tail end the chain.

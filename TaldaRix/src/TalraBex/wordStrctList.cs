@@ -70,7 +70,7 @@ namespace TalraBex
             WORDSTRCT removeItem = firstNode.Data;
 
             // reset references if list contains only one item
-            if ((System.Object)firstNode == (System.Object)lastNode)
+            if (firstNode == lastNode)
             {
                 firstNode = lastNode = null;
             }
@@ -91,7 +91,7 @@ namespace TalraBex
             WORDSTRCT removeItem = lastNode.Data;
 
             // reset references if list contains only one item
-            if ((System.Object)firstNode == (System.Object)lastNode)
+            if (firstNode == lastNode)
             {
                 firstNode = lastNode = null;
             }
@@ -100,7 +100,7 @@ namespace TalraBex
                 wordStrctListNode current = firstNode;
 
                 // loop while current node is not lastNode
-                while ((System.Object)current.Next != (System.Object)lastNode)
+                while (current.Next != lastNode)
                 {
                     current = current.Next;
                 }
