@@ -579,7 +579,7 @@ namespace TalraBex
 
         public int isBadChar(int AvgLineHeight, int ItemNo)
         {
-            int bischar = 1;
+            int badChar = 1;
 
             int tolerance = (int)(AvgLineHeight * 0.5);
 
@@ -615,12 +615,12 @@ namespace TalraBex
                     case 116:
                         break;
                     default:
-                        bischar = 0;
+                        badChar = 0;
                         break;
                 }
             }
 
-            return bischar;
+            return badChar;
         }
 
         public struct TOCRRESULTSHEADER

@@ -389,10 +389,10 @@ namespace TalraBex
             int n = 0;
             int p = 0;
             SIZE size = new SIZE() ;
-            int hCntX = 0;
+            int lineWordCount = 0;
 
-            int HCountX = 0;
-            int LCountY = 0;
+            int gapX = 0;
+            int lineExcludedCount = 0;
             string txt = null;
             int WIwrit = 0;
             int VPos = 0;
@@ -402,10 +402,10 @@ namespace TalraBex
             int MinY;
             int MaxX;
             int MaxY;
-            bool Paragraph = false;
+            bool excludeWord = false;
             bool plainText = false;
 
-            int remLineCnt;
+            int spaceCount;
             int remCharsWidth;
             int remCharsHeight;
             string remText;
@@ -423,9 +423,9 @@ namespace TalraBex
             // gap gets at most 1000 spaces.
             string SpaceS = new string(CHAR_SPACE, 1000);
             // At 300 DPI this is 11811, the value written into both header resolution fields.
-            int ScalierteAuflTexto = (int)((float)(hres / 2.54) * 100);
-            Results.Hdr.YPixelsPerInch = ScalierteAuflTexto;
-            Results.Hdr.XPixelsPerInch = ScalierteAuflTexto;
+            int XPelsPerMeter = (int)((float)(hres / 2.54) * 100);
+            Results.Hdr.YPixelsPerInch = XPelsPerMeter;
+            Results.Hdr.XPixelsPerInch = XPelsPerMeter;
             
             PixelConverter pcBmp = new PixelConverter(hres);
             PixelConverter pcDoc = new PixelConverter(docDpiX);
@@ -512,12 +512,12 @@ namespace TalraBex
 
                     // The integer division happens before 0.9999 is added, so the cast keeps the
                     // quotient: 11811 * 6 / 11811 gives 6 pixels at 300 DPI, and 150 DPI gives 2.
-                    MinLineHt = (int)((ScalierteAuflTexto * 6 / 11811) + 0.9999);
+                    MinLineHt = (int)((XPelsPerMeter * 6 / 11811) + 0.9999);
                     float Char_WidthPxl = 0;
                     float Char_HeightPxl = 0;
                     for (WIwrit = 0; WIwrit <= n-1; WIwrit++)
                     {
-                        Paragraph = false;
+                        excludeWord = false;
                         int itmbadCnt = 0;
                         int itmCnt= 0;
 
@@ -546,7 +546,7 @@ namespace TalraBex
                         // five-letter word with two flagged characters gives 40% and is marked
                         // excluded.
                         float badPercent = (float)itmbadCnt / itmCnt * 100;
-                        if (badPercent > 20) Paragraph = true;
+                        if (badPercent > 20) excludeWord = true;
                         
                         // Shifting by MinPageX makes the leftmost character on the page start at
                         // column zero.
@@ -614,8 +614,8 @@ namespace TalraBex
 
                         // Excluded words still go into the text but add nothing to the size
                         // statistics.
-                        WI[WIwrit].excludeWord = Paragraph;
-                        if (Paragraph == false && size.cx > 0)
+                        WI[WIwrit].excludeWord = excludeWord;
+                        if (excludeWord == false && size.cx > 0)
                         {
                         
                             l++;
@@ -736,16 +736,16 @@ namespace TalraBex
                                 // from the left edge, with no default space.
                                 if (CR_Prev)
                                 {
-                                    HCountX = WI[WIwrit].MinX - WI[WIwrit - 1].MaxX;
-                                    remLineCnt = 1;
+                                    gapX = WI[WIwrit].MinX - WI[WIwrit - 1].MaxX;
+                                    spaceCount = 1;
                                 }
                                 else
                                 {
-                                    HCountX = WI[WIwrit].MinX ;
-                                    remLineCnt = 0;
+                                    gapX = WI[WIwrit].MinX ;
+                                    spaceCount = 0;
                                 }
 
-                                if (HCountX > NewMinXSpaceFac * (WI[WIwrit].MaxY - WI[WIwrit].MinY + 1))
+                                if (gapX > NewMinXSpaceFac * (WI[WIwrit].MaxY - WI[WIwrit].MinY + 1))
                                 {   // Fill with spaces if gap is larger than character
                                     // Target screen position is MinX times the ratio less the
                                     // word's A spacing; p is how many spaces fit between the
@@ -755,9 +755,9 @@ namespace TalraBex
                                     remTxtLinePos = (int)((WI[WIwrit].MinX * Char_WidthPxl) - WI[WIwrit].abc.abcfA);
 
                                     if (remTxtLinePos > remLinePos && GetTextExtentExPointA(charhdc, SpaceS, SpaceS.Length, remTxtLinePos - remLinePos, ref p, IntPtr.Zero, ref size) != 0 && p > 0)
-                                        remLineCnt = p;
+                                        spaceCount = p;
                                 }
-                                string Blank = new string(CHAR_SPACE, remLineCnt);
+                                string Blank = new string(CHAR_SPACE, spaceCount);
                                 remText += Blank + WI[WIwrit].Text;
 
                                 if (GetTextExtentPoint32A(charhdc, remText, remText.Length, ref size) != 0)
@@ -779,14 +779,14 @@ namespace TalraBex
 
                                     remCharsWidth = MaxX;
                                     remCharsHeight = MaxY - MinY;
-                                    hCntX++;
+                                    lineWordCount++;
 
-                                    if (Paragraph)
-                                        LCountY++;
+                                    if (excludeWord)
+                                        lineExcludedCount++;
                                 }
 
                                 WIwrit++;
-                                Paragraph = false;
+                                excludeWord = false;
                             }
                             
                             LI = new LINEINFO[n + 1];
@@ -809,10 +809,10 @@ namespace TalraBex
 
                             LI[countLI].Text = remText;
 
-                            // When more than 20% of the words counted in hCntX were also counted
-                            // in LCountY, the line is marked excluded and skipped by the
-                            // page-width check.
-                            float badPercent = (float)LCountY / hCntX * 100;
+                            // When more than 20% of the words counted in lineWordCount were also
+                            // counted in lineExcludedCount, the line is marked excluded and skipped
+                            // by the page-width check.
+                            float badPercent = (float)lineExcludedCount / lineWordCount * 100;
                             if (badPercent > 20)
                             {  
                                 LI[countLI].excludeLine = true;
@@ -842,8 +842,8 @@ namespace TalraBex
                             txt += remText + CHAR_CRLF;
                             LPos++;
                             // next line
-                            LCountY = 0;
-                            hCntX = 0;
+                            lineExcludedCount = 0;
+                            lineWordCount = 0;
 
                         }  // Finish line while
 
@@ -958,7 +958,7 @@ namespace TalraBex
         /// </summary>
         public int isBadChar(int AvgLineHeight, int ItemNo)
         {
-            int paragraphEqn = 1;
+            int badChar = 1;
             
             int offSet = (int) (AvgLineHeight * .5f);
             if (Results.Item[ItemNo].YDim >= AvgLineHeight - offSet &&
@@ -992,12 +992,12 @@ namespace TalraBex
                         break;
                     default:
                         {
-                            paragraphEqn = 0;
+                            badChar = 0;
                         }
                         break;
                 }
             }
-            return paragraphEqn;
+            return badChar;
         }
 
         public float TextWidth(string txt)
